@@ -6,8 +6,6 @@ using System.Text.RegularExpressions;
 using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
-using Jotunn.Configs;
-using Jotunn.Entities;
 using Jotunn.Extensions;
 using Jotunn.Managers;
 using Jotunn.Utils;
