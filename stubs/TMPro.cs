@@ -59,8 +59,7 @@ public class TMP_InputField : Selectable, ISelectHandler, IDeselectHandler
     public UnityEvent<string> onValueChanged = new UnityEvent<string>();
     public UnityEvent<string> onEndEdit = new UnityEvent<string>();
     string m_Text = "";
-
-    public bool isFocused { get; private set; }
+    bool m_Focused;
 
     public string text
     {
@@ -69,29 +68,24 @@ public class TMP_InputField : Selectable, ISelectHandler, IDeselectHandler
         {
             if (value != m_Text)
             {
-                SetTextWithoutNotify(value);
+                m_Text = value ?? "";
+                if (textComponent)
+                {
+                    textComponent.text = m_Text;
+                }
                 onValueChanged.Invoke(m_Text);
             }
         }
     }
 
-    public void SetTextWithoutNotify(string value)
-    {
-        m_Text = value ?? "";
-        if (textComponent)
-        {
-            textComponent.text = m_Text;
-        }
-    }
-
     // Editing starts when the field is selected and ends, raising onEndEdit, when it is deselected.
-    public void OnSelect(BaseEventData eventData) => isFocused = interactable;
+    public void OnSelect(BaseEventData eventData) => m_Focused = interactable;
 
     public void OnDeselect(BaseEventData eventData)
     {
-        if (isFocused)
+        if (m_Focused)
         {
-            isFocused = false;
+            m_Focused = false;
             onEndEdit.Invoke(m_Text);
         }
     }

@@ -25,20 +25,13 @@ public class ConfigDescription
 
 public abstract class AcceptableValueBase
 {
-    protected AcceptableValueBase(Type valueType)
-    {
-        ValueType = valueType;
-    }
-
-    public Type ValueType { get; }
     public abstract object Clamp(object value);
-    public abstract bool IsValid(object value);
     public abstract string ToDescriptionString();
 }
 
 public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
 {
-    public AcceptableValueRange(T minValue, T maxValue) : base(typeof(T))
+    public AcceptableValueRange(T minValue, T maxValue)
     {
         MinValue = minValue;
         MaxValue = maxValue;
@@ -53,20 +46,12 @@ public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
         return MinValue.CompareTo(v) > 0 ? MinValue : MaxValue.CompareTo(v) < 0 ? MaxValue : v;
     }
 
-    public override bool IsValid(object value) => MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
-
     public override string ToDescriptionString() =>
         "# Acceptable value range: From " + ConfigEntryBase.ToText(MinValue) + " to " + ConfigEntryBase.ToText(MaxValue);
 }
 
 public sealed class SettingChangedEventArgs : EventArgs
 {
-    public SettingChangedEventArgs(ConfigEntryBase changedSetting)
-    {
-        ChangedSetting = changedSetting;
-    }
-
-    public ConfigEntryBase ChangedSetting { get; }
 }
 
 public abstract class ConfigEntryBase
@@ -116,8 +101,6 @@ public sealed class ConfigEntry<T> : ConfigEntryBase
         value = Clamp(defaultValue);
     }
 
-    public event EventHandler SettingChanged;
-
     public T Value
     {
         get => value;
@@ -129,8 +112,7 @@ public sealed class ConfigEntry<T> : ConfigEntryBase
                 return;
             }
             this.value = value;
-            SettingChanged?.Invoke(this, EventArgs.Empty);
-            ConfigFile.OnSettingChanged(this);
+            ConfigFile.OnSettingChanged();
         }
     }
 
@@ -171,7 +153,6 @@ public class ConfigFile : IDictionary<ConfigDefinition, ConfigEntryBase>
     public Dictionary<ConfigDefinition, string> OrphanedEntries { get; } = new Dictionary<ConfigDefinition, string>();
 
     public event EventHandler<SettingChangedEventArgs> SettingChanged;
-    public event EventHandler ConfigReloaded;
 
     public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
     {
@@ -240,7 +221,6 @@ public class ConfigFile : IDictionary<ConfigDefinition, ConfigEntryBase>
         {
             SaveOnConfigSet = save;
         }
-        ConfigReloaded?.Invoke(this, EventArgs.Empty);
     }
 
     public void Save()
@@ -280,13 +260,13 @@ public class ConfigFile : IDictionary<ConfigDefinition, ConfigEntryBase>
         File.WriteAllText(ConfigFilePath, sb.ToString());
     }
 
-    internal void OnSettingChanged(ConfigEntryBase entry)
+    internal void OnSettingChanged()
     {
         if (SaveOnConfigSet)
         {
             Save();
         }
-        SettingChanged?.Invoke(this, new SettingChangedEventArgs(entry));
+        SettingChanged?.Invoke(this, new SettingChangedEventArgs());
     }
 
     // IDictionary of the bound entries: reads are real, entries are only added by Bind.

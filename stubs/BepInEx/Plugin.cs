@@ -26,24 +26,17 @@ public class BepInDependency : Attribute
 {
     public enum DependencyFlags
     {
-        HardDependency = 1,
-        SoftDependency = 2
+        HardDependency = 1
     }
 
     public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
     {
-        this.DependencyGUID = DependencyGUID;
-        this.Flags = Flags;
     }
-
-    public string DependencyGUID { get; }
-    public DependencyFlags Flags { get; }
 }
 
 public class PluginInfo
 {
     public BepInPlugin Metadata { get; internal set; }
-    public BaseUnityPlugin Instance { get; internal set; }
 }
 
 public static class Paths
@@ -57,7 +50,7 @@ public abstract class BaseUnityPlugin : MonoBehaviour
     protected BaseUnityPlugin()
     {
         BepInPlugin metadata = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin));
-        Info = new PluginInfo { Metadata = metadata, Instance = this };
+        Info = new PluginInfo { Metadata = metadata };
         Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), false);
     }
 

@@ -82,7 +82,7 @@ public class BuildUi : MonoBehaviour
         grid.cellSize = new Vector2(64f, 64f);
         grid.spacing = new Vector2(4f, 4f);
         grid.padding = new RectOffset(4, 4, 4, 4);
-        content.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+        content.gameObject.AddComponent<ContentSizeFitter>();
         m_pieceScrollRect = list.gameObject.AddComponent<ScrollRect>();
         m_pieceScrollRect.viewport = viewport;
         m_pieceScrollRect.content = content;

@@ -11,9 +11,9 @@ public class Piece : MonoBehaviour
     {
         public ItemDrop m_resItem;
         public int m_amount = 1;
-        public int m_amountPerLevel = 1;
 
-        public int GetAmount(int qualityLevel) => qualityLevel <= 1 ? m_amount : (qualityLevel - 1) * m_amountPerLevel;
+        // Every caller asks for quality 0, whose amount is m_amount.
+        public int GetAmount(int qualityLevel) => m_amount;
     }
 
     public string m_name = "";

@@ -5,8 +5,6 @@ namespace UnityEngine;
 public enum RenderMode
 {
     ScreenSpaceOverlay,
-    ScreenSpaceCamera,
-    WorldSpace,
 }
 
 public sealed class Canvas : Behaviour

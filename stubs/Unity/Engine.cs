@@ -17,8 +17,6 @@ public static class Engine
     {
         Time.frameCount++;
         Time.deltaTime = Time.unscaledDeltaTime = deltaTime;
-        Time.time += deltaTime;
-        Time.unscaledTime += deltaTime;
 
         behaviours.RemoveAll(b => b.destroyed);
         MonoBehaviour[] snapshot = behaviours.ToArray();
@@ -57,8 +55,6 @@ public static class Time
 {
     public static float deltaTime;
     public static float unscaledDeltaTime;
-    public static float time;
-    public static float unscaledTime;
     public static int frameCount;
 }
 
@@ -70,8 +66,6 @@ public static class Screen
 
 public static class Debug
 {
-    public static void Log(object message) => Console.WriteLine(message);
-
     public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
 
     public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);

@@ -73,17 +73,14 @@ public class EventSystem : UIBehaviour
 
 public class BaseEventData
 {
-    protected readonly EventSystem m_EventSystem;
-
     public BaseEventData(EventSystem eventSystem)
     {
-        m_EventSystem = eventSystem;
     }
 }
 
 public class PointerEventData : BaseEventData
 {
-    public enum InputButton { Left, Right, Middle }
+    public enum InputButton { Left }
 
     public Vector2 position;
     public Vector2 delta;

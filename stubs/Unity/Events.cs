@@ -15,19 +15,13 @@ public abstract class UnityEventBase
 
     protected void Add(Delegate call) => calls.Add(call);
 
-    protected void Remove(Delegate call) => calls.RemoveAll(c => c.Equals(call));
-
-    // Listeners run in the order added, over a snapshot: adding or removing during Invoke affects the next one.
+    // Listeners run in the order added, over a snapshot: adding during Invoke affects the next one.
     protected Delegate[] Calls() => calls.ToArray();
-
-    public void RemoveAllListeners() => calls.Clear();
 }
 
 public class UnityEvent : UnityEventBase
 {
     public void AddListener(UnityAction call) => Add(call);
-
-    public void RemoveListener(UnityAction call) => Remove(call);
 
     public void Invoke()
     {
@@ -41,8 +35,6 @@ public class UnityEvent : UnityEventBase
 public class UnityEvent<T0> : UnityEventBase
 {
     public void AddListener(UnityAction<T0> call) => Add(call);
-
-    public void RemoveListener(UnityAction<T0> call) => Remove(call);
 
     public void Invoke(T0 arg0)
     {

@@ -37,8 +37,6 @@ public class Object
 
     public virtual string name { get => m_name; set => m_name = value; }
 
-    public int GetInstanceID() => m_id;
-
     static bool IsNull(Object o) => o is null || o.destroyed;
 
     public static bool operator ==(Object a, Object b) => ReferenceEquals(a, b) || IsNull(a) && IsNull(b);
@@ -75,8 +73,6 @@ public class Object
     public static void DontDestroyOnLoad(Object target)
     {
     }
-
-    public static T Instantiate<T>(T original) where T : Object => Copy(original, null, true);
 
     public static T Instantiate<T>(T original, Transform parent) where T : Object => Copy(original, parent, false);
 
@@ -165,10 +161,6 @@ public sealed class GameObject : Object
     public int layer;
 
     public Transform transform { get; }
-
-    public GameObject() : this("New Game Object")
-    {
-    }
 
     public GameObject(string name) : this(name, Type.EmptyTypes)
     {
@@ -324,8 +316,6 @@ public sealed class GameObject : Object
         return default;
     }
 
-    public Component GetComponent(Type type) => m_components.FirstOrDefault(type.IsInstanceOfType);
-
     public bool TryGetComponent<T>(out T component)
     {
         component = GetComponent<T>();
@@ -410,11 +400,7 @@ public class Component : Object
 
     public T GetComponent<T>() => gameObject.GetComponent<T>();
 
-    public Component GetComponent(Type type) => gameObject.GetComponent(type);
-
     public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
-
-    public T[] GetComponents<T>() => gameObject.GetComponents<T>();
 
     public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
 

@@ -5,13 +5,13 @@ using StbImageSharp;
 
 namespace UnityEngine;
 
-public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
+public enum RenderTextureFormat { ARGB32 = 0 }
 
-public enum RenderTextureReadWrite { Default, Linear, sRGB }
+public enum RenderTextureReadWrite { Default }
 
-public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+public enum TextureFormat { RGBA32 = 4 }
 
-public enum CursorMode { Auto, ForceSoftware }
+public enum CursorMode { Auto }
 
 public class Texture : Object
 {
@@ -21,8 +21,6 @@ public class Texture : Object
 
 public class RenderTexture : Texture
 {
-    public int depth;
-    public RenderTextureFormat format;
     public int antiAliasing = 1;
     private bool created;
 
@@ -30,8 +28,6 @@ public class RenderTexture : Texture
     {
         this.width = width;
         this.height = height;
-        this.depth = depth;
-        this.format = format;
     }
 
     public bool Create()
@@ -62,7 +58,6 @@ public class RenderTexture : Texture
 
 public class Texture2D : Texture
 {
-    public TextureFormat format;
     // Rows bottom first, as Unity keeps them.
     private Color32[] pixels;
 
@@ -74,7 +69,6 @@ public class Texture2D : Texture
     {
         this.width = width;
         this.height = height;
-        this.format = format;
         pixels = new Color32[width * height];
     }
 
@@ -112,16 +106,13 @@ public class Texture2D : Texture
 
 public class Sprite : Object
 {
-    public Texture2D texture { get; private set; }
-    public Rect rect { get; private set; }
-
     private Sprite()
     {
     }
 
     public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
     {
-        return new Sprite { texture = texture, rect = rect };
+        return new Sprite();
     }
 }
 

@@ -15,7 +15,7 @@ public abstract class Graphic : UIBehaviour
 
 public class Image : Graphic
 {
-    public enum Type { Simple, Sliced, Tiled, Filled }
+    public enum Type { Simple, Sliced }
 
     public Sprite sprite;
     public Type type;
@@ -29,7 +29,7 @@ public class RawImage : Graphic
 
 public struct Navigation
 {
-    public enum Mode { None, Horizontal, Vertical, Automatic, Explicit }
+    public enum Mode { None, Automatic, Explicit }
 
     public Mode mode;
     public Selectable selectOnUp;
@@ -38,35 +38,18 @@ public struct Navigation
     public Selectable selectOnRight;
 }
 
+// The colours are only copied from one selectable to another by the plugin, so they carry no values.
 public struct ColorBlock
 {
-    public Color normalColor;
-    public Color highlightedColor;
-    public Color pressedColor;
-    public Color selectedColor;
-    public Color disabledColor;
-    public float colorMultiplier;
-    public float fadeDuration;
-
-    public static ColorBlock defaultColorBlock => new ColorBlock
-    {
-        normalColor = Color.white,
-        highlightedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
-        pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f),
-        selectedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
-        disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
-        colorMultiplier = 1f,
-        fadeDuration = 0.1f,
-    };
 }
 
 public class Selectable : UIBehaviour
 {
-    public enum Transition { None, ColorTint, SpriteSwap, Animation }
+    public enum Transition { ColorTint }
 
     public Navigation navigation = new Navigation { mode = Navigation.Mode.Automatic };
     public Transition transition = Transition.ColorTint;
-    public ColorBlock colors = ColorBlock.defaultColorBlock;
+    public ColorBlock colors;
     public Graphic targetGraphic;
     public bool interactable = true;
 
@@ -99,7 +82,7 @@ public class Button : Selectable, IPointerClickHandler
 
 public class Toggle : Selectable, IPointerClickHandler
 {
-    public enum ToggleTransition { None, Fade }
+    public enum ToggleTransition { Fade }
 
     public ToggleTransition toggleTransition = ToggleTransition.Fade;
     public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
@@ -235,10 +218,6 @@ public class GridLayoutGroup : LayoutGroup
 
 public class ContentSizeFitter : UIBehaviour
 {
-    public enum FitMode { Unconstrained, MinSize, PreferredSize }
-
-    public FitMode horizontalFit;
-    public FitMode verticalFit;
 }
 
 public class LayoutElement : UIBehaviour
@@ -249,7 +228,6 @@ public class LayoutElement : UIBehaviour
     public float preferredWidth = -1f;
     public float preferredHeight = -1f;
     public float flexibleWidth = -1f;
-    public float flexibleHeight = -1f;
 }
 
 public class Outline : UIBehaviour
