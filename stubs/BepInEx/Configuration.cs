@@ -52,6 +52,12 @@ public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
 
 public sealed class SettingChangedEventArgs : EventArgs
 {
+    public SettingChangedEventArgs(ConfigEntryBase changedSetting)
+    {
+        ChangedSetting = changedSetting;
+    }
+
+    public ConfigEntryBase ChangedSetting { get; }
 }
 
 public abstract class ConfigEntryBase
@@ -101,6 +107,8 @@ public sealed class ConfigEntry<T> : ConfigEntryBase
         value = Clamp(defaultValue);
     }
 
+    public event EventHandler SettingChanged;
+
     public T Value
     {
         get => value;
@@ -112,7 +120,8 @@ public sealed class ConfigEntry<T> : ConfigEntryBase
                 return;
             }
             this.value = value;
-            ConfigFile.OnSettingChanged();
+            SettingChanged?.Invoke(this, EventArgs.Empty);
+            ConfigFile.OnSettingChanged(this);
         }
     }
 
@@ -153,6 +162,7 @@ public class ConfigFile : IDictionary<ConfigDefinition, ConfigEntryBase>
     public Dictionary<ConfigDefinition, string> OrphanedEntries { get; } = new Dictionary<ConfigDefinition, string>();
 
     public event EventHandler<SettingChangedEventArgs> SettingChanged;
+    public event EventHandler ConfigReloaded;
 
     public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
     {
@@ -221,6 +231,7 @@ public class ConfigFile : IDictionary<ConfigDefinition, ConfigEntryBase>
         {
             SaveOnConfigSet = save;
         }
+        ConfigReloaded?.Invoke(this, EventArgs.Empty);
     }
 
     public void Save()
@@ -260,13 +271,13 @@ public class ConfigFile : IDictionary<ConfigDefinition, ConfigEntryBase>
         File.WriteAllText(ConfigFilePath, sb.ToString());
     }
 
-    internal void OnSettingChanged()
+    internal void OnSettingChanged(ConfigEntryBase entry)
     {
         if (SaveOnConfigSet)
         {
             Save();
         }
-        SettingChanged?.Invoke(this, new SettingChangedEventArgs());
+        SettingChanged?.Invoke(this, new SettingChangedEventArgs(entry));
     }
 
     // IDictionary of the bound entries: reads are real, entries are only added by Bind.
