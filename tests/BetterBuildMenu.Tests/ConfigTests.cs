@@ -16,7 +16,7 @@ public class ConfigTests
         string folder = FolderWith(
             "[Panel]\nPanel Extra Width = 50\n" +
             "[2 - Panel]\nCan Move Panel = false\nPanel Extra Width = 99\nPanel Position X = x1y\n" +
-            "[3 - Grid]\nGrid Size = 150\n[2 - Grid]\nGrid Size = 120\n" +
+            "[2 - Grid]\nGrid Size = 120\n[3 - Grid]\nGrid Size = 150\n" +
             "[Other]\nKept = 1\n");
         using Host host = new Host(folder);
         // A default entry takes the old value; a set one keeps its own.

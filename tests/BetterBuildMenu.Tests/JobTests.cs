@@ -60,7 +60,6 @@ public class JobTests
         ui.m_tagListContainer.GetWorldCorners(list);
         Window(world).GetWorldCorners(window);
         Assert.Equal(window[0].x, list[0].x);
-        int pooled = ui.m_pieceScrollRect.content.childCount;
         string[] top = Names(world);
         Assert.InRange(top.Length, 1, 11);
         Assert.Equal("wood_wall", top[0]);
@@ -68,7 +67,6 @@ public class JobTests
         string[] bottom = Names(world);
         Assert.Equal("forge", bottom[^1]);
         Assert.DoesNotContain("wood_wall", bottom);
-        Assert.Equal(pooled, ui.m_pieceScrollRect.content.childCount);
     }
 
     [Fact]

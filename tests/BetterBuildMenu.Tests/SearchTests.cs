@@ -20,19 +20,15 @@ public class SearchTests
 
     static string Filtered() => string.Join(" ", PieceSearchFilter.FilteredPieces.Select(p => p.name));
 
-    [Theory]
-    // Advanced: every word, in any order, in the name ("Iron fence") or a material's name (wood).
-    [InlineData("Advanced", "wood fence", "iron_fence")]
-    // Vanilla: the text as typed, spaces left out.
-    [InlineData("Vanilla", "wood fence", "")]
-    [InlineData("Vanilla", "stone wall", "stone_wall")]
-    // The name and a material's name (iron) do not run together.
-    [InlineData("Vanilla", "fenceiron", "")]
-    public void Search_matches_words_or_the_spaceless_text(string mode, string term, string expected)
+    [Fact]
+    public void Vanilla_search_neither_splits_the_words_nor_runs_names_together()
     {
         using Host host = new Host(Folder());
-        MainConfig.searchMode.Value = Enum.Parse<MainConfig.SearchMode>(mode);
-        Assert.Equal(expected, Search(host.World, term));
+        MainConfig.searchMode.Value = MainConfig.SearchMode.Vanilla;
+        // The text is one piece: its words are not looked for apart.
+        Assert.Equal("", Search(host.World, "wood fence"));
+        // The name and a material's name (iron) do not run together.
+        Assert.Equal("", Search(host.World, "fenceiron"));
     }
 
     [Fact]

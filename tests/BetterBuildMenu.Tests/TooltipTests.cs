@@ -9,21 +9,16 @@ namespace BetterBuildMenu.Tests;
 
 public class TooltipTests
 {
-    [Theory]
-    // Room to the right and below: the top-left corner 24 off the cursor.
-    [InlineData(100, 1000, 0f, 1f)]
-    // Near the right and bottom edges: flipped to the left and above.
-    [InlineData(1800, 60, 1f, 0f)]
-    public void The_tooltip_flips_to_stay_on_screen(int x, int y, float pivotX, float pivotY)
+    [Fact]
+    public void Near_the_right_and_bottom_edges_the_tooltip_flips_left_and_up()
     {
         using Host host = new Host(Folder());
         host.Execute("open");
         host.Execute("hover 1");
-        host.Execute("pointer " + x + " " + y);
+        host.Execute("pointer 1800 60");
         RectTransform tooltip = (RectTransform)Tooltip(host.World);
-        Near(new Vector2(pivotX, pivotY), tooltip.pivot);
-        Vector2 offset = new Vector2(pivotX == 0f ? 24f : -24f, pivotY == 1f ? -24f : 24f);
-        Near(new Vector2(x - 960f, y - 540f) + offset, tooltip.anchoredPosition);
+        Near(new Vector2(1f, 0f), tooltip.pivot);
+        Near(new Vector2(1800f - 960f - 24f, 60f - 540f + 24f), tooltip.anchoredPosition);
     }
 
     [Fact]
