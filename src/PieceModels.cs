@@ -190,9 +190,9 @@ namespace BetterBuildMenu
             {
                 if (s_liveModel)
                 {
-                    // Destroy is deferred to the end of the frame, so the old copy may still exist
-                    // during this render; it is its own GameObject and the rest of this call uses
-                    // only the new one.
+                    // Destroy is deferred to the end of the frame, so the old copy is hidden first;
+                    // otherwise this render would draw it with the new one.
+                    s_liveModel.SetActive(false);
                     Object.Destroy(s_liveModel);
                 }
                 s_liveModel = CopyMeshes(piece.gameObject);
