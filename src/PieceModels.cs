@@ -192,7 +192,7 @@ namespace BetterBuildMenu
                 {
                     // Destroy is deferred to the end of the frame, so the old copy is hidden first;
                     // otherwise this render would draw it with the new one.
-                    s_liveModel.SetActive(false);
+                    HideLive();
                     Object.Destroy(s_liveModel);
                 }
                 s_liveModel = CopyMeshes(piece.gameObject);
